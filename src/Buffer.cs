@@ -125,7 +125,7 @@ namespace Piškvorky_client
             // message ID
             bytes[0] = 2;
 
-            // matchstate, 0-notEnded, 1-draw, 2-won
+            // matchstate, 1-won, 2-draw, 3-opponent left
             bytes[1] = matchState;
 
             // which player (if won)

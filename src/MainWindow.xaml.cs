@@ -29,7 +29,7 @@ namespace Piškvorky_client
             client = new TcpClient();
 
             // Probes the server for up to 4000 ms; this client is not the one used for the match.
-            bool connected = client.ConnectAsync("203.0.113.10", 22500).Wait(4000);
+            bool connected = client.ConnectAsync(Properties.Settings.Default.ServerAddress, 22500).Wait(4000);
 
             if (!connected)
             {
@@ -82,7 +82,7 @@ namespace Piškvorky_client
         private void ProcessLogin()
         {
             // open persistent connection with server for the whole match
-            client = new TcpClient("203.0.113.10", 22500);
+            client = new TcpClient(Properties.Settings.Default.ServerAddress, 22500);
             stream = client.GetStream();
 
             // send login request
