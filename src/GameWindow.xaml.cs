@@ -164,6 +164,8 @@ namespace Piškvorky_client
                     var window = new MainWindow();
                     window.Show();
 
+                    // Closes only this window: the kill in Window_Closed would end the fresh one too.
+                    Closed -= Window_Closed;
                     Close();
                 });
             }

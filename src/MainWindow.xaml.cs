@@ -29,7 +29,16 @@ namespace Piškvorky_client
             client = new TcpClient();
 
             // Probes the server for up to 4000 ms; this client is not the one used for the match.
-            bool connected = client.ConnectAsync(Properties.Settings.Default.ServerAddress, 22500).Wait(4000);
+            bool connected;
+            try
+            {
+                connected = client.ConnectAsync(Properties.Settings.Default.ServerAddress, 22500).Wait(4000);
+            }
+            // A refused connection counts as not connected.
+            catch (AggregateException)
+            {
+                connected = false;
+            }
 
             if (!connected)
             {
@@ -41,9 +50,9 @@ namespace Piškvorky_client
                     $"Try again later or contact us on support@tictactoe.example",
                     "Error connecting to the server!", MessageBoxButton.OK, MessageBoxImage.Error);
 
-                // Close only queues closing; the constructor keeps running and still sets the
-                // dispatcher.
-                Close();
+                // Close is only queued, so it runs after the window is shown; the constructor keeps
+                // running and still sets the dispatcher.
+                Dispatcher.BeginInvoke(new Action(Close));
             }
 
             tbUsername.Focus();
