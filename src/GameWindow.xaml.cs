@@ -73,6 +73,9 @@ namespace Piškvorky_client
 
             // timer is for constantly listening from server
             timer = new System.Timers.Timer(200);
+            // One tick at a time: each tick starts the next once its read is handled, so no two
+            // reads share the stream.
+            timer.AutoReset = false;
             timer.Elapsed += CheckForOpponentTurn;
             timer.Start();
         }
@@ -169,6 +172,11 @@ namespace Piškvorky_client
                     Close();
                 });
             }
+
+            if (!gameEnded)
+            {
+                timer.Start();
+            }
         }
 
         private void sqMouseDown(object sender, MouseButtonEventArgs e)
@@ -233,12 +241,8 @@ namespace Piškvorky_client
             // absorbs.
             stream.Close();
 
-            // Ends every process with this name, including this one, so the app quits with the
-            // game window.
-            foreach (var process in Process.GetProcessesByName("Piškvorky client"))
-            {
-                process.Kill();
-            }
+            // Ends this process, so the app quits with the game window; other copies keep running.
+            Process.GetCurrentProcess().Kill();
         }
     }
 }

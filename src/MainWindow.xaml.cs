@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows;
@@ -90,56 +91,71 @@ namespace Piškvorky_client
         /// </summary>
         private void ProcessLogin()
         {
-            // open persistent connection with server for the whole match
-            client = new TcpClient(Properties.Settings.Default.ServerAddress, 22500);
-            stream = client.GetStream();
-
-            // send login request
-            Buffer buffer = new Buffer(username);
-            stream.Write(buffer.bytes, 0, buffer.bytes.Length);
-
-            // server response
-            byte[] response = new byte[2];
-            // Reads only the 2-byte login reply, so the game-start message stays in the stream for
-            // GetResponse.
-            stream.Read(response, 0, 2);
-
-            buffer = new Buffer(response);
-
-            // server ask us to wait
-            if (buffer.wait)
+            try
             {
-                // hide unnecessary widgets and show "waiting for opponentUsername"
-                dispatcher.Invoke(() =>
+                // open persistent connection with server for the whole match
+                client = new TcpClient(Properties.Settings.Default.ServerAddress, 22500);
+                stream = client.GetStream();
+
+                // send login request
+                Buffer buffer = new Buffer(username);
+                stream.Write(buffer.bytes, 0, buffer.bytes.Length);
+
+                // server response
+                byte[] response = new byte[2];
+                // Reads only the 2-byte login reply, so the game-start message stays in the stream for
+                // GetResponse. No bytes means the server closed the connection.
+                if (stream.Read(response, 0, 2) == 0)
                 {
-                    textNotice.Visibility = Visibility.Collapsed;
-                    textUsername.Visibility = Visibility.Collapsed;
-                    tbUsername.Visibility = Visibility.Collapsed;
-                    textWarning.Visibility = Visibility.Collapsed;
-                    btnLogin.Visibility = Visibility.Collapsed;
+                    throw new IOException("The server closed the connection.");
+                }
 
-                    textWaiting.Visibility = Visibility.Visible;
-                });
+                buffer = new Buffer(response);
 
-                // wait for opponent
-                GetResponse(stream);
-
-                // start game after getting info about opponent
-                dispatcher.Invoke(() =>
+                // server ask us to wait
+                if (buffer.wait)
                 {
-                    // playerChar is set by GetResponse before this runs; X moves first.
-                    gameWindow = new GameWindow(username, opponentUsername, playerChar, stream, GetCenterScreenLocation(), playerChar == '╳', this);
-                    gameWindow.Show();
-                    Hide();
-                });
+                    // hide unnecessary widgets and show "waiting for opponentUsername"
+                    dispatcher.Invoke(() =>
+                    {
+                        textNotice.Visibility = Visibility.Collapsed;
+                        textUsername.Visibility = Visibility.Collapsed;
+                        tbUsername.Visibility = Visibility.Collapsed;
+                        textWarning.Visibility = Visibility.Collapsed;
+                        btnLogin.Visibility = Visibility.Collapsed;
+
+                        textWaiting.Visibility = Visibility.Visible;
+                    });
+
+                    // wait for opponent
+                    GetResponse(stream);
+
+                    // start game after getting info about opponent
+                    dispatcher.Invoke(() =>
+                    {
+                        // playerChar is set by GetResponse before this runs; X moves first.
+                        gameWindow = new GameWindow(username, opponentUsername, playerChar, stream, GetCenterScreenLocation(), playerChar == '╳', this);
+                        gameWindow.Show();
+                        Hide();
+                    });
+                }
+                // server says username is taken
+                else if (buffer.usernameTaken)
+                {
+                    // tell user the username is taken
+                    dispatcher.Invoke(() =>
+                    {
+                        textWarning.Text = "Username taken.";
+                        textWarning.Visibility = Visibility.Visible;
+                    });
+                }
             }
-            // server says username is taken
-            else if (buffer.usernameTaken)
+            // A refused or dropped connection is shown instead of ending the app.
+            catch (Exception e) when (e is SocketException || e is IOException)
             {
-                // tell user the username is taken
                 dispatcher.Invoke(() =>
                 {
-                    textWarning.Text = "Username taken.";
+                    textWarning.Text = "Connection to the server failed.";
                     textWarning.Visibility = Visibility.Visible;
                 });
             }
@@ -151,7 +167,10 @@ namespace Piškvorky_client
             // 64 bytes caps the opponent name at 62 UTF-8 bytes; unused bytes stay zero and are
             // trimmed below.
             byte[] responseBuffer = new byte[64];
-            stream.Read(responseBuffer, 0, responseBuffer.Length);
+            if (stream.Read(responseBuffer, 0, responseBuffer.Length) == 0)
+            {
+                throw new IOException("The server closed the connection.");
+            }
 
             // waiting
             if (responseBuffer[0] == 3)
