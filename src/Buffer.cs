@@ -57,7 +57,7 @@ namespace Piškvorky_client
                 opponentUsername = Encoding.UTF8.GetString(bytes, 2, bytes.Length - 2);
                 // Strips NUL padding, since the receiving array is usually larger than the
                 // message.
-                opponentUsername = opponentUsername.Trim(new char());
+                opponentUsername = opponentUsername.Trim('\0');
             }
             // place
             else if (bytes[0] == 1)

@@ -202,7 +202,7 @@ namespace Piškvorky_client
                 }
 
                 opponentUsername = System.Text.Encoding.UTF8.GetString(responseBuffer, 2, responseBuffer.Length - 2);
-                opponentUsername = opponentUsername.Trim(new char());
+                opponentUsername = opponentUsername.Trim('\0');
             }
         }
 
